@@ -33,7 +33,7 @@ namespace Zensaro.WorkflowFramework
         {
             // Create an ILogger
             if (Object.Equals(m_Logger, null))
-                m_Logger = DIContainer.Resolve<ILogger>(AffxResource.TextLoggerKey);
+                m_Logger = DIContainer.Resolve<ILogger>(IxmelorResource.TextLoggerKey);
         }
 
         #endregion 
@@ -58,7 +58,7 @@ namespace Zensaro.WorkflowFramework
             catch (System.Exception e)
             {
                 JudgeLogger();
-                string logMsg = string.Format(AffxResource.LogFormat, MethodBase.GetCurrentMethod().Name, e.Message,
+                string logMsg = string.Format(IxmelorResource.LogFormat, MethodBase.GetCurrentMethod().Name, e.Message,
                     e.Source, e.StackTrace);
                 m_Logger.Write(logMsg, Category.Error, Severity.Error);
                 // Only the message is rethrown; the original exception type and stack trace are
