@@ -182,8 +182,8 @@ namespace Zensaro.WorkflowFramework
         /// <returns></returns>
         private bool BuildParamFile(string jobName, string jobOrderFileName)
         {
-            // Only set when the key is present. Otherwise the field keeps its previous value,
-            // which is empty on a new instance.
+            // Each build starts with no active analysis unless its own WorkflowParams holds one.
+            activeAnalysis = string.Empty;
             if (m_analysisParams.WorkflowParams.ContainsKey(ACTIVE_ANALYSIS_KEY))
             {
                 activeAnalysis = m_analysisParams.WorkflowParams[ACTIVE_ANALYSIS_KEY];
@@ -590,25 +590,25 @@ namespace Zensaro.WorkflowFramework
                     return false;
                 }
             }
-            if (instruction.isDataSource || instruction.isOptDataSource)
-            {
-                // The name must be a DataSource key before the step parameter lookup runs. The
-                // lookup therefore cannot supply the data source name.
-                if (!m_analysisParams.DataSource.ContainsKey(instruction.paramValue))
-                {
-                    return false;
-                }
-            }
-
             if (instruction.isWfStepParam)
             {
                 if (!GetParameterValue(instruction.paramValue, ref szBuffer))
                 {
                     return false;
                 }
-                // The name is replaced with its resolved value. Data source lookups later use this
-                // same field.
+                // The name is replaced with its resolved value. The data source check below and
+                // later lookups use this same field.
                 instruction.paramValue = szBuffer;
+            }
+
+            if (instruction.isDataSource || instruction.isOptDataSource)
+            {
+                // Checked after the step parameter lookup, so that lookup may supply the data
+                // source name.
+                if (!m_analysisParams.DataSource.ContainsKey(instruction.paramValue))
+                {
+                    return false;
+                }
             }
 
             if (!string.IsNullOrEmpty(instruction.folder))

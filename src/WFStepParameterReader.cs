@@ -15,7 +15,7 @@ namespace Zensaro.WorkflowFramework
 {
     /// <summary>
     /// Holds one loaded file as key/value lists: the root's attributes, each parameter-set node,
-    /// and per first-level node the controls beneath it. Load() clears everything first, so one
+    /// and per parameter-set node the controls beneath it. Load() clears everything first, so one
     /// instance reflects only the last file loaded.
     /// </summary>
     public class WFStepParameterReader
@@ -27,9 +27,8 @@ namespace Zensaro.WorkflowFramework
         private KeyValuePair<string, List<KeyValuePair<string, string>>> m_parameterSet;
 
         /// <summary>
-        /// Indexed in step with m_paramSetList: entry i holds the controls under set i. That
-        /// pairing only holds while every first-level node is a parameter-set node, since every
-        /// node adds a list here but only set nodes add to m_paramSetList.
+        /// Indexed in step with m_paramSetList: entry i holds the controls under set i. Both
+        /// lists are added to together, for parameter-set nodes only.
         /// </summary>
         private List<List<KeyValuePair<string, List<KeyValuePair<string, string>>>>> m_allParamsList = new List<List<KeyValuePair<string, List<KeyValuePair<string, string>>>>>();
         private List<KeyValuePair<string, List<KeyValuePair<string, string>>>> m_parameters;
@@ -236,47 +235,8 @@ namespace Zensaro.WorkflowFramework
             {
                 num = 0;
                 paramName = string.Empty;
-                //first level of all the parameters in the xml file, get the tag and attributes
-                //for example <PhenoData GUID = "PD01"...>, then "PhenoData" will be tag,
-                //"PD01"...will be attributes
-                if (parameter.HasAttributes)
-                {
-                    attrList = GetAttributeSet(parameter);
-                    foreach (KeyValuePair<string, string> pair in attrList)
-                    {
-                        // The match ignores case, so "Name" and "name" both give the set its name.
-                        if (pair.Key.ToLower() == Resources.SubGroupNameAttribute.ToLower())
-                        {
-                            paramName = pair.Value;
-                            break;
-                        }
-
-                        // Each attribute ahead of the name attribute raises num, so an unnamed
-                        // node with 3 attributes ends up as the set node name plus "3". A named
-                        // node keeps the name, but any count before it is unused.
-                        num++;
-
-                        paramName = Resources.ParameterSetNodeName + num.ToString();
-                    }
-
-                    var p = new KeyValuePair<string, List<KeyValuePair<string, string>>>(paramName, attrList);
-                    // Only the exact, case-sensitive element name counts as a parameter set. Every
-                    // other first-level node with attributes goes to m_parameters instead.
-                    if (parameter.Name.ToString() == Resources.ParameterSetNodeName)
-                    {
-                        m_paramSetList.Add(p);
-                        // With several sets the last one stays here until SetParametersByIndex(0)
-                        // below replaces it.
-                        m_parameterSet = p;
-                    }
-                    else
-                    {
-                        m_parameters.Add(p);
-                    }
-                }
-
-                // A control list is added for every first-level node, even one without attributes,
-                // which is what can shift it against the set list.
+                // The control list is built for every first-level node, but kept only for a
+                // parameter-set node, in step with the set list.
                 var list = new List<KeyValuePair<string, List<KeyValuePair<string, string>>>>();
 
                 //second level, get the control elements under the first level,elements could have attributes,value
@@ -311,7 +271,46 @@ namespace Zensaro.WorkflowFramework
                         }
                     }
                 }
-                m_allParamsList.Add(list);
+
+                //first level of all the parameters in the xml file, get the tag and attributes
+                //for example <PhenoData GUID = "PD01"...>, then "PhenoData" will be tag,
+                //"PD01"...will be attributes
+                if (parameter.HasAttributes)
+                {
+                    attrList = GetAttributeSet(parameter);
+                    foreach (KeyValuePair<string, string> pair in attrList)
+                    {
+                        // The match ignores case, so "Name" and "name" both give the set its name.
+                        if (pair.Key.ToLower() == Resources.SubGroupNameAttribute.ToLower())
+                        {
+                            paramName = pair.Value;
+                            break;
+                        }
+
+                        // Each attribute ahead of the name attribute raises num, so an unnamed
+                        // node with 3 attributes ends up as the set node name plus "3". A named
+                        // node keeps the name, but any count before it is unused.
+                        num++;
+
+                        paramName = Resources.ParameterSetNodeName + num.ToString();
+                    }
+
+                    var p = new KeyValuePair<string, List<KeyValuePair<string, string>>>(paramName, attrList);
+                    // Only the exact, case-sensitive element name counts as a parameter set. Every
+                    // other first-level node with attributes goes to m_parameters instead.
+                    if (parameter.Name.ToString() == Resources.ParameterSetNodeName)
+                    {
+                        m_paramSetList.Add(p);
+                        m_allParamsList.Add(list);
+                        // With several sets the last one stays here until SetParametersByIndex(0)
+                        // below replaces it.
+                        m_parameterSet = p;
+                    }
+                    else
+                    {
+                        m_parameters.Add(p);
+                    }
+                }
             }
             
             // using the first set is default, can be overwritten by

@@ -50,5 +50,50 @@ namespace Zensaro.WorkflowFramework.Tests
             Assert.Equal(Path.Combine(dir, "lib.txt"), (string)records[2].Attribute("file"));
             Assert.Equal("3", (string)records[2].Attribute("level"));
         }
+
+        [Fact]
+        public void OptionalDataSourceNamedByUserInputSkipsEmptyEntries()
+        {
+            string template = Template("<ParameterSet name=\"S\"><Report file=\"[OPTIONAL_DATA_SOURCE][USER_INPUT]reportSource\" /></ParameterSet>");
+            WFStepParams p = Params();
+            p.WorkflowParams["reportSource"] = "reports";
+            p.DataSource["reports"] = new List<string> { "r1.txt", "", "r3.txt" };
+            string outFile = Path.Combine(dir, "out.xml");
+
+            Assert.True(new CreateWFStepParamFile().CreateWFStepFile(new JobItem { JobName = "J", JobParams = template }, p, outFile), p.ErrorMsg);
+            Assert.Equal(new[] { "r1.txt", "r3.txt" }, Records(outFile).Select(r => (string)r.Attribute("file")));
+        }
+
+        [Fact]
+        public void SetsAreChosenBesideOtherFirstLevelNodes()
+        {
+            string template = Template("<Info version=\"2\" /><ParameterSet name=\"S\"><Cel file=\"a.cel\" /></ParameterSet>" +
+                "<ParameterSet name=\"T\"><Cel file=\"b.cel\" /></ParameterSet>");
+            JobItem job = new JobItem { JobName = "J", JobParams = template };
+            string outFile = Path.Combine(dir, "out.xml");
+            CreateWFStepParamFile creator = new CreateWFStepParamFile();
+
+            Assert.True(creator.CreateWFStepFile(job, Params(), outFile));
+            Assert.Equal("a.cel", (string)Records(outFile).Single().Attribute("file"));
+            Assert.True(creator.CreateWFStepFile(job, Params(), outFile, 1));
+            Assert.Equal("b.cel", (string)Records(outFile).Single().Attribute("file"));
+        }
+
+        [Fact]
+        public void AnalysisFilterAppliesOnlyToTheBuildThatSetsIt()
+        {
+            string template = Template("<ParameterSet name=\"J\"><Cel file=\"a.cel\" analysis=\"geno\" /><Cn file=\"b.cel\" analysis=\"copy\" /></ParameterSet>");
+            JobItem job = new JobItem { JobName = "J", JobParams = template };
+            WFStepParams p = Params();
+            p.WorkflowParams["analysis"] = "geno";
+            string outFile = Path.Combine(dir, "out.xml");
+            CreateWFStepParamFile creator = new CreateWFStepParamFile();
+
+            Assert.True(creator.CreateWFStepFile(job, p, outFile));
+            Assert.Equal(new[] { "Cel" }, Records(outFile).Select(r => r.Name.LocalName));
+            p = Params();
+            Assert.True(creator.CreateWFStepFile(job, p, Path.Combine(dir, "order.xml"), outFile), p.ErrorMsg);
+            Assert.Equal(new[] { "Cel", "Cn" }, Records(outFile).Select(r => r.Name.LocalName));
+        }
     }
 }
