@@ -259,16 +259,20 @@ namespace Zensaro.WorkflowFramework
         /// <param name="wfParamFileName">Name of the wf param file.</param>
         protected virtual bool BuildFile(string jobName, string wfParamFileName)
         {
-            // Close runs whether or not writing succeeded, so records written before a failing
-            // parameter stay in the file. An exception skips the close.
+            // Close runs whether writing succeeded, failed or threw, so records written before a
+            // failing parameter stay in the file and the file is never left open.
             bool bSuccess = true;
             m_writer = new WFStepParamsWriter();
             m_writer.OpenWFStepFile(wfParamFileName);
             m_writer.WriteHeaderSections(jobName, string.Empty);
-
-            bSuccess = WriteParameterRecords();
-
-            m_writer.CloseWFStepFile();
+            try
+            {
+                bSuccess = WriteParameterRecords();
+            }
+            finally
+            {
+                m_writer.CloseWFStepFile();
+            }
             return bSuccess;
         }
 
