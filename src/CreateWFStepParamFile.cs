@@ -259,8 +259,8 @@ namespace Zensaro.WorkflowFramework
         /// <param name="wfParamFileName">Name of the wf param file.</param>
         protected virtual bool BuildFile(string jobName, string wfParamFileName)
         {
-            // Close runs whether writing succeeded, failed or threw, so records written before a
-            // failing parameter stay in the file and the file is never left open.
+            // Close runs whether writing the records succeeded, failed or threw, so records written
+            // before a failing parameter stay in the file and a throw does not leave it open.
             bool bSuccess = true;
             m_writer = new WFStepParamsWriter();
             m_writer.OpenWFStepFile(wfParamFileName);
