@@ -89,9 +89,7 @@ namespace Zensaro.WorkflowFramework
         public List<string> GetValue(List<KeyValuePair<string, string>> source, string key)
         {
             //LINQ
-            var temp = from p in source where p.Key == key select p.Value.ToString();
-
-            return temp.ToList();
+            return (from p in source where p.Key == key select p.Value.ToString()).ToList();
         }
         //
         // for example: GetParameters("Samples")[0][2].Key, gets all parameters under
@@ -102,21 +100,19 @@ namespace Zensaro.WorkflowFramework
         public List<List<KeyValuePair<string, string>>> GetParameters(string paramName)
         {
             //LINQ
-            var temp = from p in m_parameters where p.Key == paramName select p.Value;
-
-            return temp.ToList();
+            return (from p in m_parameters where p.Key == paramName select p.Value).ToList();
         }
         /// <summary>
         /// A child holding the attribute twice is added twice, once per match.
         /// </summary>
         public List<List<KeyValuePair<string, string>>> GetAllParametersWithAttribute(string paramName, string attribute)
         {
-            var temp = GetParameters(paramName);
+            var parameters = GetParameters(paramName);
             List<List<KeyValuePair<string, string>>> retList = new List<List<KeyValuePair<string, string>>>();
 
-            for (int i = 0; i < temp.Count; i++)
+            for (int i = 0; i < parameters.Count; i++)
             {
-                var child = temp[i];
+                var child = parameters[i];
                 foreach (KeyValuePair<string, string> p in child)
                 {
                     if (p.Key == attribute)
@@ -130,12 +126,12 @@ namespace Zensaro.WorkflowFramework
         }
         public List<string> GetAttributeValue(string paramName, string attributeName)
         {
-            var temp = GetParameters(paramName);
+            var parameters = GetParameters(paramName);
             List<string> retList = new List<string>();
 
-            for (int i = 0; i < temp.Count; i++)
+            for (int i = 0; i < parameters.Count; i++)
             {
-                var child = temp[i];
+                var child = parameters[i];
                 foreach (KeyValuePair<string, string> p in child)
                 {
                     if (p.Key == attributeName)
@@ -170,7 +166,7 @@ namespace Zensaro.WorkflowFramework
 
             foreach (XAttribute att in xml.Attributes())
             {
-                kvp = new KeyValuePair<string, string>(att.Name.ToString(), att.Value.ToString());
+                kvp = new KeyValuePair<string, string>(att.Name.ToString(), att.Value);
                 list.Add(kvp);
             }
 
@@ -187,7 +183,7 @@ namespace Zensaro.WorkflowFramework
 
             foreach (XElement control in xml.Elements())
             {
-                kvp = new KeyValuePair<string, string>(control.Name.ToString(), control.Value.ToString());
+                kvp = new KeyValuePair<string, string>(control.Name.ToString(), control.Value);
                 list.Add(kvp);
             }
             return list;
