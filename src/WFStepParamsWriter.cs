@@ -29,7 +29,7 @@ namespace Zensaro.WorkflowFramework
 
         #region private methods
 
-        private void JudgeLogger()
+        private void EnsureLogger()
         {
             // Create an ILogger
             if (Object.Equals(m_Logger, null))
@@ -57,7 +57,7 @@ namespace Zensaro.WorkflowFramework
             }
             catch (System.Exception e)
             {
-                JudgeLogger();
+                EnsureLogger();
                 string logMsg = string.Format(IxmelorResource.LogFormat, MethodBase.GetCurrentMethod().Name, e.Message,
                     e.Source, e.StackTrace);
                 m_Logger.Write(logMsg, Category.Error, Severity.Error);
@@ -198,8 +198,7 @@ namespace Zensaro.WorkflowFramework
         }
         public KeyValuePair<string, string> BuildAttribute(string key, string value)
         {
-            KeyValuePair<string, string> attr = new KeyValuePair<string, string>(key, value);
-            return attr;
+            return new KeyValuePair<string, string>(key, value);
         }
         #endregion
     }
